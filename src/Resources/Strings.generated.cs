@@ -6,10 +6,8 @@ using System.Diagnostics.CodeAnalysis;
 using JetBrains.Application.I18n;
 using JetBrains.Application.I18n.Plurals;
 using JetBrains.DataFlow;
-using JetBrains.Diagnostics;
 using JetBrains.Lifetimes;
 using JetBrains.Util;
-using JetBrains.Util.Collections;
 using JetBrains.Util.Logging;
 
 namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.Resources

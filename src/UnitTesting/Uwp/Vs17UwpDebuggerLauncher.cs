@@ -200,7 +200,7 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.UnitTesting.Uwp
 
         var bootstrapper = appContainerProjectDeploy.BootstrapForDebuggingAsync(
           deployProjectUniqueName, packageTargetLocation,
-          BootstrapMode.BootstrapMode_UseDevicePicker, recipeFile, bootstrapLogger);
+          BootstrapMode.UniversalBootstrapMode, recipeFile, bootstrapLogger);
 
         return ((IVsAppContainerBootstrapperResult)bootstrapper.GetResult()).Address;
       }
