@@ -7,7 +7,14 @@ using JetBrains.Lifetimes;
 using JetBrains.PsiFeatures.VisualStudio.Core.DebuggerFeatures;
 using JetBrains.PsiFeatures.VisualStudio.SinceVs17.FormatProperties.Razor;
 using JetBrains.PsiFeatures.VisualStudio.SinceVs17.Ide.Debugger;
+using JetBrains.Platform.VisualStudio.SinceVs14.Shell;
+using JetBrains.PsiFeatures.VisualStudio.SinceVs17.IntelliCode;
 using JetBrains.PsiFeatures.VisualStudio.SinceVs17.Resources;
+using JetBrains.Rd.Base;
+using JetBrains.Util.Logging;
+using JetBrains.VsIntegration.Interop;
+using Microsoft.VisualStudio.IntelliCode.Core.Settings;
+using VisualStudio.Stubs;
 
 /// <summary>
 /// Does the host's part: creates the product's components as the add-in's container would, with the
@@ -47,6 +54,56 @@ public static class Program
     CultureContextComponent.Instance.Value = null;
     Console.WriteLine($"  no culture component: {Strings.PredictiveDebugger_Text}, {Strings.Choice("{0} {0:file|files}", 2)}");
     CultureContextComponent.Instance.Value = culture;
+
+    Console.WriteLine("Jobs 4 and 5: IntelliCode whole-line completion and GitHub Copilot");
+    var settings = new VsSettingsManagerSinceVs14();
+    var executer = new VsCommandExecuter(settings);
+    var options = IntelliCodeOptions.Instance;
+    options.SetUserValue("WholeLineCompletions", true, true, true);
+    var interop = CreateInterop(settings, executer, "CopilotPackage");
+    void PrintState(string step) => Console.WriteLine(
+      $"  {step}: whole-line completion {options.WholeLineCompletions}, Copilot enabled " +
+      $"{settings.GetValueOrDefault("GitHub.Copilot.IsGloballyEnabled", true)}, toggle commands run {executer.Executed.Count}");
+    PrintState("start");
+    interop.DisableWholeLineCompletions.Value = true;
+    PrintState("DisableWholeLineCompletions true");
+    interop.DisableWholeLineCompletions.Value = false;
+    PrintState("DisableWholeLineCompletions false");
+    interop.DisableGitHubCopilot.Value = true;
+    PrintState("DisableGitHubCopilot true");
+    interop.DisableGitHubCopilot.Value = false;
+    PrintState("DisableGitHubCopilot false");
+    settings.SetValue("Microsoft.VisualStudio.IntelliCode.WholeLineCompletions", 0);
+    PrintLog();
+    options.SetUserValue("WholeLineCompletions", true, false, true);
+    interop.DisableWholeLineCompletions.Value = true;
+    interop.DisableWholeLineCompletions.Value = false;
+    PrintState("whole-line completion already off, disabled and restored");
+    interop.DisableGitHubCopilot.Value = true;
+    settings.SetValue("GitHub.Copilot.IsGloballyEnabled", true);
+    interop.DisableGitHubCopilot.Value = false;
+    PrintState("Copilot disabled, the user turns it back on, restored");
+    var withoutCopilot = CreateInterop(settings, executer);
+    withoutCopilot.DisableGitHubCopilot.Value = true;
+    PrintState($"Copilot not installed (IsGitHubCopilotInstalled {withoutCopilot.IsGitHubCopilotInstalled.Value}), disabled");
+    PrintLog();
+  }
+
+  private static VsIntelliCodeFrontendInterop17 CreateInterop(VsSettingsManagerSinceVs14 settings, VsCommandExecuter executer,
+    params string[] installedProducts) =>
+    new(Lifetime.Eternal, new RdShell(), new VsEnvironment(installedProducts), executer, new VsReflectionAssemblyTypesCache(),
+      settings, Logger.GetLogger("Interop"));
+
+  /// <summary>
+  /// Prints what was logged since the last call.
+  /// </summary>
+  private static void PrintLog()
+  {
+    lock (Logger.Lines)
+    {
+      foreach (var line in Logger.Lines) Console.WriteLine("  log: " + line.Replace("\0", "\\0"));
+      Logger.Lines.Clear();
+    }
   }
 
   private static void PrintPage(System.Collections.Generic.IEnumerable<OptionItemViewModel> items)
