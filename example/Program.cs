@@ -11,6 +11,21 @@ using JetBrains.Platform.VisualStudio.SinceVs14.Shell;
 using JetBrains.PsiFeatures.VisualStudio.SinceVs17.IntelliCode;
 using JetBrains.PsiFeatures.VisualStudio.SinceVs17.Resources;
 using JetBrains.Rd.Base;
+using JetBrains.Application.Components;
+using JetBrains.Application.Threading;
+using JetBrains.Platform.VisualStudio.SinceVs10.TextControl;
+using JetBrains.Platform.VisualStudio.SinceVs10.TextControl.Intellisense;
+using JetBrains.PsiFeatures.VisualStudio.SinceVs17.TextControl.Intellisense;
+using JetBrains.PsiFeatures.VisualStudio.SinceVs17.TextControl.Intellisense.Internal;
+using JetBrains.PsiFeatures.VisualStudio.SinceVs17.UnitTesting.Uwp;
+using JetBrains.TextControl.Transport;
+using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.IntelliCode.SuggestionService.Implementation;
+using Microsoft.VisualStudio.Language.Intellisense;
+using Microsoft.VisualStudio.Shell;
+using Microsoft.VisualStudio.Shell.Interop;
+using Microsoft.VisualStudio.Text.Adornments;
+using System.Threading;
 using JetBrains.Util.Logging;
 using JetBrains.VsIntegration.Interop;
 using Microsoft.VisualStudio.IntelliCode.Core.Settings;
@@ -87,6 +102,111 @@ public static class Program
     withoutCopilot.DisableGitHubCopilot.Value = true;
     PrintState($"Copilot not installed (IsGitHubCopilotInstalled {withoutCopilot.IsGitHubCopilotInstalled.Value}), disabled");
     PrintLog();
+
+    Console.WriteLine("Job 6: Visual Studio's gray text dismissed through the suggestion broker");
+    var session = new SuggestionSession();
+    HideGrayText(new SuggestionBroker { Session = session }, "Dismissing");
+    Console.WriteLine($"  session dismissed with reason {session.DismissReason}");
+    HideGrayText(new SuggestionBroker(), "no active");
+    HideGrayText(null, "nothing to dismiss");
+
+    Console.WriteLine("Job 7: quick info");
+    object Run(string text, bool navigates = false) =>
+      new ClassifiedTextElement(navigates ? new ClassifiedTextRun("text", text, () => { }, null, default) : new ClassifiedTextRun("text", text));
+    ContainerElement NativeQuickInfo(string classification) => new(ContainerElementStyle.Stacked, Run("IEnumerable<TSource> Where<TSource>(…)"),
+      new ContainerElement(ContainerElementStyle.Wrapped,
+        new ClassifiedTextElement(new ClassifiedTextRun(classification, "(Extension) IEnumerable<TSource> | System.Linq")),
+        Run("System", true), Run("Linq", true)));
+    AugmentQuickInfo("native duplicate", NativeQuickInfo("text"), "the add-in's quick info");
+    AugmentQuickInfo("another classification", NativeQuickInfo("keyword"), "the add-in's quick info");
+    AugmentQuickInfo("no content of the add-in", NativeQuickInfo("text"), null);
+
+    Console.WriteLine("Job 8: light-bulb session updates");
+    var mapService = new VsSessionStackMapService();
+    new VsIntellisenseSessionStackLoggerSinceVs17(Lifetime.Eternal, Logger.GetLogger("Sessions"),
+      new Lazy<Optional<IIntellisenseSessionStackMapService>>(() => new(mapService)), new VsTextControlDevTenEnvoy(new VsTextView()));
+    var lightBulb = new VsLightBulbSession();
+    mapService.Stack.PushSession(lightBulb);
+    lightBulb.RaiseSuggestedActionsUpdated(QuerySuggestedActionCompletionStatus.Completed);
+    PrintLog();
+    mapService.Stack.PopSession();
+    lightBulb.RaiseSuggestedActionsUpdated(QuerySuggestedActionCompletionStatus.Completed);
+    Console.WriteLine($"  after the pop, lines logged: {Logger.Lines.Count}");
+
+    Console.WriteLine("Job 9: packaged-app debugging");
+    var debugger = new VsDebuggerLaunchService { TargetProcessId = 4711 };
+    var deploy = new VsAppContainerDeployService();
+    ServiceProvider.GlobalProvider.AddService(typeof(Vs17UwpDebuggerService.IVsDebuggerLaunchAsync), debugger);
+    ServiceProvider.GlobalProvider.AddService(typeof(SVsAppContainerProjectDeploy), deploy);
+    var launcher = new Vs17UwpDebuggerLauncher();
+    void Launch(string title, string device, string package)
+    {
+      debugger.Target = null;
+      var processId = launcher.LaunchDebuggerForUWPAppAsync(
+        new[] { new Guid("449ec4cc-30d2-4032-9256-ee18eb41b62b"), VSConstants.DebugEnginesGuids.NativeOnly_guid },
+        "App.exe", package, "--start", "C:\\App", "App!Main", device, "App.csproj", "App.recipe", CancellationToken.None).Result;
+      Console.WriteLine($"  {title}: process id {processId}");
+      if (debugger.Target is not { } t)
+      {
+        Console.WriteLine("    the debugger was not called");
+        return;
+      }
+
+      Console.WriteLine($"    flags {t.LaunchFlags}, exe {t.bstrExe}, arguments {t.bstrArg}, directory {t.bstrCurDir}, remote {t.bstrRemoteMachine}");
+      Console.WriteLine($"    environment {t.bstrEnv?.Replace("\0", "\\0")}, port supplier {t.guidPortSupplier}");
+      Console.WriteLine($"    package {t.AppPackageLaunchInfo.PackageMoniker}, app {t.AppPackageLaunchInfo.AppUserModelID}, " +
+        $"engines {string.Join(", ", debugger.Engines)}, launch engine {t.guidLaunchDebugEngine}");
+      if (device != "") Console.WriteLine($"    deployed through {deploy.UsedInterface} {deploy.UsedMode}");
+    }
+
+    Launch("local", "", "App_1.0.0.0_x64__8wekyb3d8bbwe");
+    Launch("remote on DeviceA", "DeviceA", "6f1c0d2e-7a4b-4c3d-9e8f-0a1b2c3d4e5f_1.0.0.0_x64__8wekyb3d8bbwe");
+    Launch("remote on 127.0.0.1", "127.0.0.1", "6f1c0d2e-7a4b-4c3d-9e8f-0a1b2c3d4e5f_1.0.0.0_x64__8wekyb3d8bbwe");
+    Launch("remote, family is no GUID", "DeviceA", "App_1.0.0.0_x64__8wekyb3d8bbwe");
+    debugger.FailureHResult = unchecked((int) 0x80004005);
+    Launch("the debugger fails", "", "App_1.0.0.0_x64__8wekyb3d8bbwe");
+    Console.WriteLine($"  logged: {Logger.Lines.Last(line => line.StartsWith("ERROR")).Split('\n')[0]}");
+  }
+
+  /// <summary>
+  /// Asks to hide the gray text in a view whose properties hold the broker, if any, and waits for
+  /// the log line that ends the request.
+  /// </summary>
+  private static void HideGrayText(SuggestionBroker broker, string logged)
+  {
+    var view = new VsTextView();
+    if (broker != null) view.Properties.AddProperty(typeof(SuggestionBroker), broker);
+    var transport = new TransportTextControl();
+    new VsTextControlIntelliCodeFrontend17(Lifetime.Eternal, new VsTextControlDevTenEnvoy(view), transport, new ShellThreading(),
+      Logger.GetLogger("GrayText"), null, new VsEnvironment(), new VsReflectionAssemblyTypesCache());
+    transport.HideVsGrayTextRequested.Fire(EventArgs.Empty);
+    SpinWait.SpinUntil(() => { lock (Logger.Lines) return Logger.Lines.Any(line => line.Contains(logged)); }, 5000);
+    PrintLog();
+  }
+
+  private static void AugmentQuickInfo(string title, ContainerElement nativeQuickInfo, string content)
+  {
+    var items = new System.Collections.Generic.List<object> { nativeQuickInfo };
+    var component = new VsQuickInfoComponentSinceVs17(Lifetime.Eternal, null, null, new[] { new ContentProvider(content) }, null,
+      Logger.GetLogger("QuickInfo"), null);
+    var added = component.AugmentQuickInfoSession(items, new QuickInfoData());
+    Console.WriteLine($"  {title}: added {added}, items: {string.Join(" + ", items.Select(Describe))}");
+  }
+
+  private static string Describe(object item) => item switch
+  {
+    ContainerElement container => $"{container.Style} container [{string.Join(", ", container.Elements.Select(Describe))}]",
+    ClassifiedTextElement text => string.Concat(text.Runs.Select(run => run.Text)),
+    _ => $"'{item}'"
+  };
+
+  private class ContentProvider : IQuickInfoContentProvider
+  {
+    private readonly object myContent;
+
+    public ContentProvider(object content) => myContent = content;
+
+    public object GetContent(QuickInfoData data) => myContent;
   }
 
   private static VsIntelliCodeFrontendInterop17 CreateInterop(VsSettingsManagerSinceVs14 settings, VsCommandExecuter executer,

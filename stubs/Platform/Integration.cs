@@ -104,6 +104,11 @@ namespace JetBrains.Application.Threading
   }
 
   public interface IShellLocks { }
+
+  public class ShellThreading : IThreading
+  {
+    public TaskHost Tasks { get; } = new();
+  }
 }
 
 namespace JetBrains.Application.Threading.Tasks

@@ -78,7 +78,9 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.TextControl.Intellisense
             // run 3 with navigation action and text "Linq"
             if (first.NavigationAction == null && !first.Text.Contains(" | ")) return null;
           }
-          // On a match, the whole wrapped container is removed from the session items.
+          // On a match, the outer container is removed from the session items and the wrapped one
+          // is returned.
+          sessionItems.Remove(containerElement);
           return containerElement2;
         }
         catch (System.Exception e)
