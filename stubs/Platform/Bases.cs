@@ -161,8 +161,11 @@ namespace JetBrains.Platform.VisualStudio.SinceVs16.TextControl.Intellisense.Int
       NotifyCollectionChangedEventHandler onChanged = (_, args) =>
       {
         foreach (IIntellisenseSession session in args.OldItems ?? Array.Empty<object>())
-          if (sessionDefinitions.TryGetValue(session, out var definition) && sessionDefinitions.Remove(session))
+          if (sessionDefinitions.TryGetValue(session, out var definition))
+          {
+            sessionDefinitions.Remove(session);
             definition.Terminate();
+          }
         foreach (IIntellisenseSession session in args.NewItems ?? Array.Empty<object>())
           Start(session);
       };
