@@ -39,12 +39,12 @@ public static class Program
 {
   public static void Main()
   {
-    Console.WriteLine("Job 1: formatting settings by content type");
+    Console.WriteLine("Formatting settings by content type");
     var razor = new VsPsiLanguageRazor(null);
     foreach (var contentType in new[] { "Razor", "HTML", "CSharp" })
       Console.WriteLine($"  {contentType}: {(razor.ContentTypes.Contains(contentType) ? razor.LanguageGuid.ToString() : "none")}");
 
-    Console.WriteLine("Job 2: Predictive Debugger options page");
+    Console.WriteLine("Predictive Debugger options page");
     var pageDefinition = new LifetimeDefinition();
     var context = new OptionsSettingsSmartContext();
     var page = new PredictiveDebuggerOptionPage(pageDefinition.Lifetime, context);
@@ -62,7 +62,7 @@ public static class Program
     Console.WriteLine($"  PredictiveDebuggerRunAutomatically = {context.GetValue((PredictiveDebuggerSettings k) => k.PredictiveDebuggerRunAutomatically)}");
     pageDefinition.Terminate();
 
-    Console.WriteLine("Job 3: UI texts");
+    Console.WriteLine("UI texts");
     Console.WriteLine($"  {Strings.PredictiveDebugger_Text} / {Strings.ShowPredictedValuesBeta_Text} / {Strings.StartPredictiveDebuggerAutomatically_Text}");
     Console.WriteLine($"  {Strings.Choice("{0} {0:file|files}", 1)}, {Strings.Choice("{0} {0:file|files}", 2)}");
     var culture = CultureContextComponent.Instance.Value;
@@ -70,7 +70,7 @@ public static class Program
     Console.WriteLine($"  no culture component: {Strings.PredictiveDebugger_Text}, {Strings.Choice("{0} {0:file|files}", 2)}");
     CultureContextComponent.Instance.Value = culture;
 
-    Console.WriteLine("Jobs 4 and 5: IntelliCode whole-line completion and GitHub Copilot");
+    Console.WriteLine("IntelliCode whole-line completion and GitHub Copilot");
     var settings = new VsSettingsManagerSinceVs14();
     var executer = new VsCommandExecuter(settings);
     var options = IntelliCodeOptions.Instance;
@@ -103,14 +103,14 @@ public static class Program
     PrintState($"Copilot not installed (IsGitHubCopilotInstalled {withoutCopilot.IsGitHubCopilotInstalled.Value}), disabled");
     PrintLog();
 
-    Console.WriteLine("Job 6: Visual Studio's gray text dismissed through the suggestion broker");
+    Console.WriteLine("Visual Studio's gray text dismissed through the suggestion broker");
     var session = new SuggestionSession();
     HideGrayText(new SuggestionBroker { Session = session }, "Dismissing");
     Console.WriteLine($"  session dismissed with reason {session.DismissReason}");
     HideGrayText(new SuggestionBroker(), "no active");
     HideGrayText(null, "nothing to dismiss");
 
-    Console.WriteLine("Job 7: quick info");
+    Console.WriteLine("Quick info");
     object Run(string text, bool navigates = false) =>
       new ClassifiedTextElement(navigates ? new ClassifiedTextRun("text", text, () => { }, null, default) : new ClassifiedTextRun("text", text));
     ContainerElement NativeQuickInfo(string classification) => new(ContainerElementStyle.Stacked, Run("IEnumerable<TSource> Where<TSource>(…)"),
@@ -121,7 +121,7 @@ public static class Program
     AugmentQuickInfo("another classification", NativeQuickInfo("keyword"), "the add-in's quick info");
     AugmentQuickInfo("no content of the add-in", NativeQuickInfo("text"), null);
 
-    Console.WriteLine("Job 8: light-bulb session updates");
+    Console.WriteLine("Light-bulb session updates");
     var mapService = new VsSessionStackMapService();
     new VsIntellisenseSessionStackLoggerSinceVs17(Lifetime.Eternal, Logger.GetLogger("Sessions"),
       new Lazy<Optional<IIntellisenseSessionStackMapService>>(() => new(mapService)), new VsTextControlDevTenEnvoy(new VsTextView()));
@@ -133,7 +133,7 @@ public static class Program
     lightBulb.RaiseSuggestedActionsUpdated(QuerySuggestedActionCompletionStatus.Completed);
     Console.WriteLine($"  after the pop, lines logged: {Logger.Lines.Count}");
 
-    Console.WriteLine("Job 9: packaged-app debugging");
+    Console.WriteLine("Packaged-app debugging");
     var debugger = new VsDebuggerLaunchService { TargetProcessId = 4711 };
     var deploy = new VsAppContainerDeployService();
     ServiceProvider.GlobalProvider.AddService(typeof(Vs17UwpDebuggerService.IVsDebuggerLaunchAsync), debugger);
