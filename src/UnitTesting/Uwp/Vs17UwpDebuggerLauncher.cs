@@ -35,11 +35,12 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.UnitTesting.Uwp
   internal class Vs17UwpDebuggerService : IVsUwpDebuggerService
   {
     /// <summary>
-    /// Launch flag values passed as plain numbers into the debug target info structure.
+    /// The interop's launch operation and flags, as the plain numbers that the debug target info
+    /// structure holds.
     /// </summary>
-    private const uint CustomLaunchOperation = 7;
-    private const uint SecureLaunchCredentialsFlag = 32;
-    private const uint SecureLaunchCredentialsIfNecessaryFlag = 128;
+    private const uint AppPackageDebugLaunchOperation = (uint)_DEBUG_LAUNCH_OPERATION4.DLO_AppPackageDebug;
+    private const uint StopDebuggingOnEndFlag = (uint)__VSDBGLAUNCHFLAGS.DBGLAUNCH_StopDebuggingOnEnd;
+    private const uint MergeEnvFlag = (uint)__VSDBGLAUNCHFLAGS2.DBGLAUNCH_MergeEnv;
 
     [NotNull] private readonly ILogger myLogger;
     [NotNull] private readonly IVsDebuggerLaunchAsync myVsDebugger;
@@ -69,7 +70,7 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.UnitTesting.Uwp
         var debugTargetInfo = GetDebugTargetInfo(debuggerGuids, out engines);
 
         debugTargetInfo.bstrExe = filePath;
-        debugTargetInfo.dlo = CustomLaunchOperation;
+        debugTargetInfo.dlo = AppPackageDebugLaunchOperation;
         debugTargetInfo.pStartupInfo = IntPtr.Zero;
         debugTargetInfo.fSendToOutputWindow = false;
 
@@ -82,8 +83,8 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.UnitTesting.Uwp
           debugTargetInfo.bstrEnv = null;
           debugTargetInfo.AppPackageLaunchInfo.PackageMoniker = packageFullName;
           debugTargetInfo.AppPackageLaunchInfo.AppUserModelID = appUserModelId;
-          // Local launch keeps any flags already set and adds the credentials flag.
-          debugTargetInfo.LaunchFlags |= SecureLaunchCredentialsFlag;
+          // Local launch keeps any flags already set and adds the stop-debugging-on-end flag.
+          debugTargetInfo.LaunchFlags |= StopDebuggingOnEndFlag;
         }
         else
         {
@@ -104,10 +105,10 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.UnitTesting.Uwp
             recipeFile,
             new BootstrapperLogger());
 
-          // Plain assignment replaces any earlier flags, then the credentials flag is added,
-          // giving 128 | 32 = 160.
-          debugTargetInfo.LaunchFlags = SecureLaunchCredentialsIfNecessaryFlag;
-          debugTargetInfo.LaunchFlags |= SecureLaunchCredentialsFlag;
+          // Plain assignment replaces any earlier flags, then the stop-debugging-on-end flag is
+          // added, giving 128 | 32 = 160.
+          debugTargetInfo.LaunchFlags = MergeEnvFlag;
+          debugTargetInfo.LaunchFlags |= StopDebuggingOnEndFlag;
         }
 
         var processId = await LaunchDebuggerAsync(debugTargetInfo, cancellationToken);
