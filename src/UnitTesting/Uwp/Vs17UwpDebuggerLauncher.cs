@@ -111,9 +111,7 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.UnitTesting.Uwp
           debugTargetInfo.LaunchFlags |= StopDebuggingOnEndFlag;
         }
 
-        var processId = await LaunchDebuggerAsync(debugTargetInfo, cancellationToken);
-
-        return processId;
+        return await LaunchDebuggerAsync(debugTargetInfo, cancellationToken);
       }
       finally
       {
