@@ -20,6 +20,7 @@ using JetBrains.Util.DevEnv;
 using JetBrains.VsIntegration;
 using JetBrains.VsIntegration.Interop;
 using Microsoft.VisualStudio.Language.Proposals;
+using Microsoft.VisualStudio.Language.Suggestions;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Adornments;
 using Microsoft.VisualStudio.Utilities;
@@ -37,7 +38,7 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.TextControl.Intellisense
     /// <summary>
     /// Dismiss reason code passed unchanged to DismissAsync.
     /// </summary>
-    private const int DismissReason = 4;
+    private const int DismissReason = (int)ReasonForDismiss.DismissedBySession;
 
     private readonly Lazy<ConstructorInfo> myCompletionStateCtor;
     [CanBeNull] private object myVsSuggestionBroker;
