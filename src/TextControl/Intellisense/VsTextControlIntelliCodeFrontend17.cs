@@ -99,8 +99,8 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.TextControl.Intellisense
       // on the next call.
       if (myVsSuggestionBroker != null) return myVsSuggestionBroker;
 
-      var vsPrperties = ((IPropertyOwner) myEnvoy.VsTextView).Properties;
-      var propertyList = vsPrperties?.PropertyList;
+      var vsProperties = ((IPropertyOwner) myEnvoy.VsTextView).Properties;
+      var propertyList = vsProperties?.PropertyList;
       if (propertyList == null)
       {
         myLogger.Trace("Text view has no properties. No SuggestionBroker.");
