@@ -60,11 +60,11 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.TextControl.Intellisense
       {
         var vsCompletionState = assemblyTypesCache.TryGetType("Microsoft.VisualStudio.Language",
           "Microsoft.VisualStudio.Language.Proposals.CompletionState");
-        var tmp = vsCompletionState?.GetConstructor(new[] {typeof(string), typeof(SnapshotSpan), typeof(bool), typeof(ImageElement)});
-        if (tmp is null)
+        var completionStateCtor = vsCompletionState?.GetConstructor(new[] {typeof(string), typeof(SnapshotSpan), typeof(bool), typeof(ImageElement)});
+        if (completionStateCtor is null)
           logger.Verbose(
             $"Microsoft.VisualStudio.Language.Proposals.CompletionState ctor is not found. VS version: {vsEnvInfo.VsVersion4}.");
-        return tmp;
+        return completionStateCtor;
       }), true);
     }
 
