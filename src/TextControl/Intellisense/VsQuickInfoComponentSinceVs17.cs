@@ -60,10 +60,10 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.TextControl.Intellisense
           var containerElement = sessionItems.OfType<ContainerElement>().LastOrDefault();
           if (containerElement == null) return null;
           // quick info element
-          var containerElement2 = containerElement.Elements.LastOrDefault() as ContainerElement;
-          if (containerElement2 == null || containerElement2.Style != ContainerElementStyle.Wrapped) return null;
+          var quickInfoElement = containerElement.Elements.LastOrDefault() as ContainerElement;
+          if (quickInfoElement == null || quickInfoElement.Style != ContainerElementStyle.Wrapped) return null;
           // list of classified text elements
-          foreach (var item in containerElement2.Elements)
+          foreach (var item in quickInfoElement.Elements)
           {
             // Each child must be a classified text element with exactly one plain "text" run.
             if (!(item is ClassifiedTextElement cte)) return null;
@@ -81,7 +81,7 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.TextControl.Intellisense
           // On a match, the outer container is removed from the session items and the wrapped one
           // is returned.
           sessionItems.Remove(containerElement);
-          return containerElement2;
+          return quickInfoElement;
         }
         catch (System.Exception e)
         {
