@@ -39,7 +39,7 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.TextControl.Intellisense
       // first - standard VS one (with "string" keyword highlighting, etc.)
       // second - replaced by VsQuickInfoComponentSinceVs16.AugmentQuickInfoSession
       // Detect such native VS quick info in the queue and remove it.
-      var vsQuickInfo = ShouldRemoveVsQuickInfo(data) ? TryGetVsQuickInfo(ref sessionItems) : null;
+      var vsQuickInfo = ShouldRemoveVsQuickInfo(data) ? TryGetVsQuickInfo(sessionItems) : null;
 
       // The native popup is taken out before the base call so the base logic never sees it, then
       // added back at the end of the list.
@@ -52,7 +52,7 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.TextControl.Intellisense
 
       // Matches only the exact shape of the native popup and returns null on any difference. Any
       // error is logged and treated as no match.
-      static object TryGetVsQuickInfo(ref IList<object> sessionItems)
+      static object TryGetVsQuickInfo(IList<object> sessionItems)
       {
         try
         {
