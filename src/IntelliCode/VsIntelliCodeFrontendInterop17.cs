@@ -69,7 +69,7 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.IntelliCode
       myLogger = logger ?? throw new ArgumentNullException(nameof(logger));
 
       // Only logs changes to the setting; the value is never read back here.
-      GetLiveIntelliCodeOption(lifetime, "WholeLineCompletions", 1L).LogChanges(lifetime, myLogger);
+      GetLiveIntelliCodeOption(lifetime, VsIntelliCodeOptionsInterop.WholeLineCompletionsOptionName, 1L).LogChanges(lifetime, myLogger);
 
       // Created on first use so the reflection lookup runs only if disabling is actually
       // requested.
