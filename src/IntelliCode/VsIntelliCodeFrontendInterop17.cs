@@ -216,7 +216,7 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.IntelliCode
           {
             logger.Error(
               ex,
-              $"Failed to read static {"Instance"} field or property from type {intelliCodeOptionsType.AssemblyQualifiedName.QuoteIfNeeded()}."
+              $"Failed to read static Instance field or property from type {intelliCodeOptionsType.AssemblyQualifiedName.QuoteIfNeeded()}."
             );
           }
 
@@ -250,7 +250,7 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.IntelliCode
           return;
         }
 
-        myLogger.Verbose($"Disabling IntelliCode Whole Line Completions.");
+        myLogger.Verbose("Disabling IntelliCode Whole Line Completions.");
         SetValue(false);
 
         lifetime.OnTermination(() =>
