@@ -32,7 +32,7 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.TextControl.Intellisense
   /// Hides the IDE's inline AI suggestion by dismissing its session through reflection, since the
   /// types are reached only by name.
   /// </summary>
-  [Platform.VisualStudio.SinceVs10.TextControl.VsTextControlComponent(Instantiation.ContainerAsyncPrimaryThread)]
+  [VsTextControlComponent(Instantiation.ContainerAsyncPrimaryThread)]
   public class VsTextControlIntelliCodeFrontend17 : PsiFeatures.VisualStudio.SinceVs16.TextControl.TextControlComponents.VsTextControlIntelliCodeFrontend16
   {
     /// <summary>
@@ -44,7 +44,7 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.TextControl.Intellisense
     [CanBeNull] private object myVsSuggestionBroker;
 
     public VsTextControlIntelliCodeFrontend17(
-      Lifetimes.Lifetime lifetime,
+      Lifetime lifetime,
       VsTextControlDevTenEnvoy envoy,
       TransportTextControl tcTransport,
       IThreading threading,
@@ -68,7 +68,7 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.TextControl.Intellisense
       }), true);
     }
 
-    protected override async Task HideVsGrayText(Lifetimes.Lifetime lifetime)
+    protected override async Task HideVsGrayText(Lifetime lifetime)
     {
       var suggestionBroker = TryGetSuggestionBroker();
       // Without a suggestion broker, the base hiding logic is used instead.

@@ -15,16 +15,16 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.TextControl.Intellisense.
   /// <summary>
   /// Adds logging of quick-fix suggestion updates on top of the base session logging.
   /// </summary>
-  [Platform.VisualStudio.SinceVs10.TextControl.VsTextControlComponent(Instantiation.ContainerAsyncAnyThreadSafe)]
+  [VsTextControlComponent(Instantiation.ContainerAsyncAnyThreadSafe)]
   public class VsIntellisenseSessionStackLoggerSinceVs17 : VsIntellisenseSessionStackLoggerSinceVs16
   {
-    public VsIntellisenseSessionStackLoggerSinceVs17(Lifetimes.Lifetime lifetime, ILogger logger,
+    public VsIntellisenseSessionStackLoggerSinceVs17(Lifetime lifetime, ILogger logger,
       [NotNull] Lazy<Optional<IIntellisenseSessionStackMapService>> service,
       VsTextControlDevTenEnvoy textControlEnvoy) : base(lifetime, logger, service, textControlEnvoy)
     {
     }
 
-    protected override void ForEachSession(Lifetimes.Lifetime lifetime, IIntellisenseSession newSession)
+    protected override void ForEachSession(Lifetime lifetime, IIntellisenseSession newSession)
     {
       base.ForEachSession(lifetime, newSession);
 
