@@ -106,6 +106,7 @@ public static class Program
     Console.WriteLine("Visual Studio's gray text dismissed through the suggestion broker");
     var session = new SuggestionSession();
     HideGrayText(new SuggestionBroker { Session = session }, "Dismissing");
+    SpinWait.SpinUntil(() => session.DismissReason != null, 5000);
     Console.WriteLine($"  session dismissed with reason {session.DismissReason}");
     HideGrayText(new SuggestionBroker(), "no active");
     HideGrayText(null, "nothing to dismiss");
