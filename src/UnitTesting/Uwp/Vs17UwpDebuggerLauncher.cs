@@ -175,7 +175,7 @@ namespace JetBrains.PsiFeatures.VisualStudio.SinceVs17.UnitTesting.Uwp
 
     /// <summary>
     /// A device id that is not an IP address uses the basic bootstrapper. An IP address uses the
-    /// newer interface in device-picker mode. Both block on GetResult and return the deploy
+    /// newer interface in universal bootstrap mode. Both block on GetResult and return the deploy
     /// address.
     /// </summary>
     private static string GetRemoteDeployEndPoint(
